@@ -33,9 +33,9 @@ namespace KNmPrAuTBD {
         public KNmPrAuT() { }
 
         /// <summary>
-        /// On CommunicationException or TimeoutException the update is sent exactly once more on a
-        /// new, logged-in channel. A failure on that retry is not caught here and reaches the COM
-        /// caller as a raw .NET exception.
+        /// On CommunicationException the update is sent exactly once more on a new, logged-in
+        /// channel. A failure on that retry is not caught here and reaches the COM caller as a raw
+        /// .NET exception. A timeout is reported, not retried, as the server may have applied it.
         /// </summary>
         public object AS_ApplyUpdates(
             string ProviderName,
@@ -54,10 +54,8 @@ namespace KNmPrAuTBD {
                 InicializaServer();
                 var ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ret ?? DBNull.Value;
-            } catch (TimeoutException) {
-                InicializaServer();
-                var ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret ?? DBNull.Value;
+            } catch (TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + Message);
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
             }
@@ -322,9 +320,10 @@ namespace KNmPrAuTBD {
         }
 
         /// <summary>
-        /// The retry branches cast pDataIN again, because the variables from the try block are out
+        /// The retry branch casts pDataIN again, because the variables from the try block are out
         /// of scope there. If the cast fails in the try block, the exception goes to the general
-        /// catch and no retry happens.
+        /// catch and no retry happens. A timeout is reported, not retried, as the statement may
+        /// have run.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
@@ -344,14 +343,8 @@ namespace KNmPrAuTBD {
                 var ret = com.EjecutarSQL(arrIn, out arrOut, out pStError);
                 pDataOUT = arrOut;
                 return ret;
-            } catch (TimeoutException) {
-                InicializaServer();
-                var arrIn = (object[]) pDataIN;
-                object[] arrOut;
-
-                var ret = com.EjecutarSQL(arrIn, out arrOut, out pStError);
-                pDataOUT = arrOut;
-                return ret;
+            } catch (TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
@@ -377,8 +370,8 @@ namespace KNmPrAuTBD {
         }
 
         /// <summary>
-        /// Same single-retry pattern as EjecutarSQL: one reconnect and login, then the call is
-        /// repeated once.
+        /// Same single-retry pattern as EjecutarSQL, here for a timeout as well: one reconnect and
+        /// login, then the call is repeated once.
         /// </summary>
         public int Progreso(object pDataIn, out object pDataOut, out string pStError) {
             try {
@@ -425,13 +418,16 @@ namespace KNmPrAuTBD {
         }
 
         /// <summary>
-        /// Each call replaces the channel, and the previous one is neither closed nor aborted here.
+        /// Each call replaces the channel and aborts the previous one, which ends its server session.
         /// Both values are passed unchanged to ServiceWrapper.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            var previous = (IClientChannel) com;
             com = new ServiceWrapper<IKNmPrAuTWCF>(valueA, valueB).Channel;
+            if (previous != null)
+                previous.Abort();
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {}

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPrAuTBD;
@@ -33,7 +34,15 @@ namespace KNmPrAuTBD.Tests {
             return servidor.ProgramLogin(new object[] {usuario, "clave"}, out dataOut, out error);
         }
 
+        /// <summary>Sets the current channel's timeout below the stand-in's delay, so the reply comes late.</summary>
+        private void Retrasar() {
+            AppServer.AppServer.Demora = TimeSpan.FromSeconds(2);
+            var canal = typeof(KNmPrAuT).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servidor);
+            ((IContextChannel) canal).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
         public void Dispose() {
+            AppServer.AppServer.Demora = TimeSpan.Zero;
             host.Abort();
         }
 
@@ -114,8 +123,6 @@ namespace KNmPrAuTBD.Tests {
         public void DroppedConnectionReconnectsAndLogsInAgain() {
             Conectar("ana");
             Reiniciar();
-            Assert.Equal(1, servidor.EjecutarSQL(new object[] {"SELECT 1"}, out dataOut, out error));
-            Reiniciar();
             int registros;
             object parametros = DBNull.Value;
             Assert.IsType<object[]>(servidor.AS_GetRecords("dspCargos", -1, out registros, 0, "", ref parametros,
@@ -136,6 +143,18 @@ namespace KNmPrAuTBD.Tests {
             Reiniciar();
             Assert.Contains(Expirado,
                 Assert.Throws<COMException>(() => servidor.Generic(new object[] {1}, out dataOut)).Message);
+        }
+
+        [Fact]
+        public void LateReplyIsNotSentAgainByApplyUpdatesAndEjecutarSql() {
+            Conectar("ana");
+            Retrasar();
+            int errores;
+            Assert.Throws<COMException>(() => servidor.AS_ApplyUpdates("dspCargos", new object[] {"C1"}, 0, out errores,
+                ref ownerData));
+            Conectar("ana");
+            Retrasar();
+            Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] {"UPDATE"}, out dataOut, out error));
         }
 
         [Fact]

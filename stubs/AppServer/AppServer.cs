@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using KactusDiscovery;
 using KNmPrAuTBD.ServiceReference;
 
@@ -17,6 +18,9 @@ namespace AppServer {
 
         private static readonly Dictionary<string, Proveedor> proveedores = new Dictionary<string, Proveedor>();
         private string usuario;
+
+        /// <summary>How long each call waits before its work, as a busy server does.</summary>
+        public static TimeSpan Demora = TimeSpan.Zero;
 
         public static void Main(string[] args) {
             var host = Start(args[0], args[1], args.Skip(2).ToArray());
@@ -47,6 +51,7 @@ namespace AppServer {
         /// <summary>Writes the call's line and refuses it when the session has not logged in.</summary>
         private void Llamada(string operacion, params object[] argumentos) {
             Console.WriteLine(operacion + "(" + string.Join(", ", argumentos.Select(Texto)) + ")");
+            Thread.Sleep(Demora);
             if (usuario == null)
                 throw new FaultException("La sesión no ha sido iniciada");
         }
