@@ -76,7 +76,7 @@ namespace KNmPrAuTBD {
             if (Params is DBNull) Params = "";
             // The contract requires object[]. A single value is wrapped, so Params = 5 is sent as
             // { 5 } and DBNull, already turned into "", is sent as { "" }.
-            var arrParams = Params is object[] && !(Params is DBNull) ? (object[]) Params : new[] {Params};
+            var arrParams = Params is object[] ? (object[]) Params : new[] {Params};
             try {
                 var ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams,
                     ref OwnerData);
