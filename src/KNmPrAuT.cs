@@ -291,8 +291,7 @@ namespace KNmPrAuTBD {
         public int GenerarRMT(object pDataIN) {
             try {
                 var arrIn = (object[]) pDataIN;
-                var ret = com.GenerarRMT(arrIn);
-                return ret;
+                return com.GenerarRMT(arrIn);
             } catch (FaultException ex) {
                 throw new COMException(ex.Message);
             } catch (CommunicationException ex) {
